@@ -2,7 +2,6 @@ using System;
 using System.Security.Permissions;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.Workflow;
 using Microsoft.SharePoint.Administration;
 using System.Runtime.InteropServices;
 using VSeWSS;
