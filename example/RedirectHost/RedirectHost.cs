@@ -32,7 +32,7 @@ public class RedirectHost : MarshalByRefObject
         {
             foreach (string file in Directory.GetFiles(Path.Combine(from, folder), "*", SearchOption.AllDirectories))
             {
-                Copy(file, Path.Combine(root, file.Substring(from.Length)));
+                Copy(file, Path.Combine(root, file.Substring(from.Length).TrimStart(Path.DirectorySeparatorChar)));
             }
         }
         foreach (Type type in new[] { typeof(SPSite), typeof(FeatureReceiver1), typeof(OldUrlRedirectPage), typeof(RedirectHost) })
