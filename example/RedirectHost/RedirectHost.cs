@@ -129,7 +129,7 @@ public class RedirectHost : MarshalByRefObject
     {
         StringBuilder text = new StringBuilder("GET " + url + "\n");
         string notFoundPage = "_Layouts/" + site.RootWeb.Language + "/" + webApp.FileNotFoundPage;
-        if (webApp.FileNotFoundPage == null || !File.Exists(Path.Combine(HttpRuntime.AppDomainAppPath, notFoundPage)))
+        if (!File.Exists(Path.Combine(HttpRuntime.AppDomainAppPath, notFoundPage)))
         {
             return text.Append("404 Not Found\n").ToString();
         }
