@@ -105,7 +105,7 @@ namespace BlankPageRedirectSolution
                     }
 
                     //Webアプリケーションの404エラーページの設定をデフォルトにする
-                    targetWebApp.FileNotFoundPage = "null";
+                    targetWebApp.FileNotFoundPage = null;
                     targetWebApp.Update();
                     strURL = targetWebApp.GetResponseUri(SPUrlZone.Default).ToString();
                 }

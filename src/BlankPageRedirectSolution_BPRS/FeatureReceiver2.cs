@@ -21,7 +21,8 @@ namespace BlankPageRedirectSolution
         /// <param name="properties"></param>
         public override void FeatureActivated(SPFeatureReceiverProperties properties)
         {
-            uint lCultureID = SPContext.Current.Web.Language;
+            //言語（機能の親サイトのルートWebから取る。要求のない有効化もある）
+            uint lCultureID = 0;
 
             // 機能
             SPFeatureCollection spfcSite = null;
@@ -57,6 +58,7 @@ namespace BlankPageRedirectSolution
             {
                 SPSite siteObject = spSite = (SPSite)rootObject;
                 SPWeb rootWeb = spWeb = spSite.RootWeb;
+                lCultureID = rootWeb.Language;
 
                 //サイト
                 strLog = spSite.Url;
@@ -110,7 +112,7 @@ namespace BlankPageRedirectSolution
                 if (fldNewUrlField == null)
                 {
                     spList.Fields.Add("NewUrl", SPFieldType.URL, true);
-                    fldNewUrlField = new SPField(spList.Fields, "NewUrl");
+                    fldNewUrlField = GetFieldByInternalName(spList, "NewUrl");
                 }
                 fldNewUrlField.Type = SPFieldType.URL;
                 fldNewUrlField.Title = SPUtility.GetLocalizedString("$Resources: NewUrlFieldName", "TalveVel_BPRS", lCultureID).ToString();
@@ -124,7 +126,7 @@ namespace BlankPageRedirectSolution
                 if (fldPrefixSearch == null)
                 {
                     spList.Fields.Add("PrefixSearch", SPFieldType.Boolean, false);
-                    fldPrefixSearch = new SPField(spList.Fields, "PrefixSearch");
+                    fldPrefixSearch = GetFieldByInternalName(spList, "PrefixSearch");
                 }
                 fldPrefixSearch.Type = SPFieldType.Boolean;
                 fldPrefixSearch.Title = SPUtility.GetLocalizedString("$Resources: PrefixSearchFieldName", "TalveVel_BPRS", lCultureID).ToString();
@@ -139,7 +141,7 @@ namespace BlankPageRedirectSolution
                 if (fldCommentsField == null)
                 {
                     spList.Fields.Add("Comments", SPFieldType.Note, false);
-                    fldCommentsField = new SPFieldMultiLineText(spList.Fields, "Comments");
+                    fldCommentsField = (SPFieldMultiLineText)GetFieldByInternalName(spList, "Comments");
                 }
                 fldCommentsField.Type = SPFieldType.Note;
                 fldCommentsField.Title = SPUtility.GetLocalizedString("$Resources: CommentsFieldName", "TalveVel_BPRS", lCultureID).ToString();
@@ -192,11 +194,7 @@ namespace BlankPageRedirectSolution
 
             finally
             {
-                //オブジェクトの解放
-                if (spWeb != null)
-                    spWeb.Dispose();
-                if (spSite != null)
-                    spSite.Dispose();
+                //機能の親サイトとそのルートWebは呼び出し元のものなので、ここでは解放しない
             }
 
             PutEventLog("[RedirectPageSettings:FeatureActivated](" + strLog + ")",
@@ -326,6 +324,7 @@ namespace BlankPageRedirectSolution
                         try
                         {
                             spfcWeb.Remove(feature.DefinitionId);
+                            break;
                         }
                         catch (Exception ex)
                         {
@@ -340,9 +339,7 @@ namespace BlankPageRedirectSolution
             }
             finally
             {
-                //オブジェクトの解放
-                if (spSite != null)
-                    spSite.Dispose();
+                //機能の親サイトは呼び出し元のものなので、ここでは解放しない
             }
         }
 

@@ -125,11 +125,11 @@ public class RedirectPage : LayoutsPageBase
                                             "TalveVel_BPRS", lCultureID).ToString();
                         OldUrlTitle.Text=SPUtility.GetLocalizedString("$Resources: OldUrlTitle",
                                             "TalveVel_BPRS", lCultureID).ToString(); 
-                        OldUrl.Text = oldUrlStr;
+                        OldUrl.Text = HttpUtility.HtmlEncode(oldUrlStr);
                         OldUrl.NavigateUrl = "#";
                         NewUrlTitle.Text=SPUtility.GetLocalizedString("$Resources: NewUrlTitle",
                             "TalveVel_BPRS", lCultureID).ToString();
-                        NewUrl.Text = RedirectUrl;
+                        NewUrl.Text = HttpUtility.HtmlEncode(RedirectUrl);
                         NewUrl.NavigateUrl = RedirectUrl;
                         Comment.Text = comp2;
 
@@ -164,11 +164,11 @@ public class RedirectPage : LayoutsPageBase
                                             "TalveVel_BPRS", lCultureID).ToString();
                         OldUrlTitle.Text=SPUtility.GetLocalizedString("$Resources: OldUrlTitle",
                                             "TalveVel_BPRS", lCultureID).ToString(); 
-                        OldUrl.Text = oldUrlStr;
+                        OldUrl.Text = HttpUtility.HtmlEncode(oldUrlStr);
                         OldUrl.NavigateUrl = "#";
                         NewUrlTitle.Text=SPUtility.GetLocalizedString("$Resources: NewUrlTitle",
                             "TalveVel_BPRS", lCultureID).ToString();
-                        NewUrl.Text = RedirectUrl;
+                        NewUrl.Text = HttpUtility.HtmlEncode(RedirectUrl);
                         NewUrl.NavigateUrl = RedirectUrl;
                         Comment.Text = comp2;
 

@@ -120,7 +120,7 @@ namespace Microsoft.SharePoint
     /// </summary>
     public class SPFieldCollection : IEnumerable
     {
-        internal readonly List<SPField> fields = new List<SPField>();
+        readonly List<SPField> fields = new List<SPField>();
 
         /// <summary>
         /// フィールドを追加して内部名を返す
@@ -128,7 +128,6 @@ namespace Microsoft.SharePoint
         public string Add(string strDisplayName, SPFieldType type, bool bRequired)
         {
             SPField field = type == SPFieldType.Note ? new SPFieldMultiLineText() : new SPField();
-            field.collection = this;
             field.Id = Guid.NewGuid();
             field.InternalName = field.Title = strDisplayName;
             field.Type = type;
@@ -155,29 +154,12 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>
-    /// フィールド（Update()で変更をリストに保存する）
+    /// フィールド（リストに保存されているもの）
     /// </summary>
     public class SPField
     {
-        internal SPFieldCollection collection;
-
         internal SPField()
         {
-        }
-
-        /// <summary>
-        /// リストに保存されている同じ名前のフィールド
-        /// </summary>
-        public SPField(SPFieldCollection fields, string fieldName)
-        {
-            SPField stored = fields.GetFieldByInternalName(fieldName);
-            collection = fields;
-            Id = stored.Id;
-            InternalName = stored.InternalName;
-            Title = stored.Title;
-            Type = stored.Type;
-            Required = stored.Required;
-            AllowDeletion = stored.AllowDeletion;
         }
 
         public Guid Id { get; internal set; }
@@ -189,7 +171,6 @@ namespace Microsoft.SharePoint
 
         public void Update()
         {
-            collection.fields[collection.fields.FindIndex(f => f.Id == Id)] = this;
         }
     }
 
@@ -199,11 +180,6 @@ namespace Microsoft.SharePoint
     public class SPFieldMultiLineText : SPField
     {
         internal SPFieldMultiLineText()
-        {
-        }
-
-        public SPFieldMultiLineText(SPFieldCollection fields, string fieldName)
-            : base(fields, fieldName)
         {
         }
 

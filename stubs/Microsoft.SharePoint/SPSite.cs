@@ -54,17 +54,36 @@ namespace Microsoft.SharePoint
             }
             WebApplication = found.WebApplication;
             Url = found.Url;
-            RootWeb = found.RootWeb;
+            RootWeb = found.rootWeb;
             Features = found.Features;
         }
 
+        SPWeb rootWeb;
+        bool disposed;
+
         public SPWebApplication WebApplication { get; private set; }
         public string Url { get; private set; }
-        public SPWeb RootWeb { get; private set; }
         public SPFeatureCollection Features { get; private set; }
+
+        /// <summary>
+        /// ルートWeb（Dispose()の後は使えない）
+        /// </summary>
+        public SPWeb RootWeb
+        {
+            get
+            {
+                if (disposed)
+                {
+                    throw new ObjectDisposedException("SPSite");
+                }
+                return rootWeb;
+            }
+            private set { rootWeb = value; }
+        }
 
         public void Dispose()
         {
+            disposed = true;
         }
     }
 
@@ -121,7 +140,7 @@ namespace Microsoft.SharePoint
     }
 
     /// <summary>
-    /// 有効な機能の一覧（列挙はコピーに対して行う）
+    /// 有効な機能の一覧（列挙中に変更すると次の列挙で例外になる）
     /// </summary>
     public class SPFeatureCollection : IEnumerable
     {
@@ -159,7 +178,7 @@ namespace Microsoft.SharePoint
 
         public IEnumerator GetEnumerator()
         {
-            return features.ToArray().GetEnumerator();
+            return features.GetEnumerator();
         }
     }
 

@@ -72,10 +72,10 @@ public class ReceiverTests
                                            && e.Contains("WebApplicationSetting]" + site.Url));
 
         new FeatureReceiver1().FeatureDeactivating(Feature(webApp));
-        Assert.Equal("null", webApp.FileNotFoundPage);
+        Assert.Null(webApp.FileNotFoundPage);
         webApp.FileNotFoundPage = "BPRS404.html";
         new FeatureReceiver1().FeatureUninstalling(Feature(webApp));
-        Assert.Equal("null", webApp.FileNotFoundPage);
+        Assert.Null(webApp.FileNotFoundPage);
         Assert.Equal(2, LogEntries().Count(e => e.Contains("WebApplicationUnSetting]" + site.Url)));
 
         webApp.FileNotFoundPage = "x.html";
@@ -111,6 +111,8 @@ public class ReceiverTests
     {
         SPSite site = NewSite();
         SPList first = Activate(site);
+        // スクリプトからの有効化（要求がない）
+        new FeatureReceiver2().FeatureActivated(Feature(site));
         SPList second = Activate(site);
 
         Assert.Same(first, second);

@@ -67,6 +67,10 @@ public class RedirectPageTests : IClassFixture<RedirectSite>
         Assert.Contains(Meta("http://portal:8080/library/a/b.aspx"), host.Browse("http://portal:8080/docs/a/b.aspx"));
         Assert.Contains(Meta("http://portal:8080/groups/"), host.Browse("http://portal:8080/team"));
         Assert.DoesNotContain("<meta", host.Browse("http://portal:8080/wiki"));
+
+        string query = host.Browse("http://portal:8080/docs/a.aspx?a=1&copy=2");
+        Assert.Contains(">http://portal:8080/docs/a.aspx?a=1&amp;copy=2</a>", query);
+        Assert.Contains(">http://portal:8080/library/a.aspx?a=1&amp;copy=2</a>", query);
     }
 
     [Fact]
