@@ -23,7 +23,7 @@ namespace Microsoft.SharePoint
         {
             WebApplication = webApplication;
             Url = url.TrimEnd('/');
-            RootWeb = new SPWeb(language);
+            rootWeb = new SPWeb(language);
             Features = new SPFeatureCollection(this);
             lock (sites)
             {
@@ -54,11 +54,11 @@ namespace Microsoft.SharePoint
             }
             WebApplication = found.WebApplication;
             Url = found.Url;
-            RootWeb = found.rootWeb;
+            rootWeb = found.rootWeb;
             Features = found.Features;
         }
 
-        SPWeb rootWeb;
+        readonly SPWeb rootWeb;
         bool disposed;
 
         public SPWebApplication WebApplication { get; private set; }
@@ -78,7 +78,6 @@ namespace Microsoft.SharePoint
                 }
                 return rootWeb;
             }
-            private set { rootWeb = value; }
         }
 
         public void Dispose()
