@@ -42,9 +42,9 @@ public class RedirectPage : LayoutsPageBase
         string oldUrlBase = string.Empty;
 
         //旧URLからのリダイレクトＵＲＬ
-        string comp1 = string.Empty;
+        string newUrlBase = string.Empty;
         //コメント
-        string comp2 = string.Empty;
+        string comments = string.Empty;
         //前方一致検索
         bool prefixSearch = false;
 
@@ -71,10 +71,10 @@ public class RedirectPage : LayoutsPageBase
         cnt++;
 
         //Redirect情報リストを探す
-        Guid redirectInfoListLit = new Guid("7c4c74d1-4f1d-43e4-9f93-d50d12faed87");
+        Guid redirectInfoListFeatureId = new Guid("7c4c74d1-4f1d-43e4-9f93-d50d12faed87");
         foreach (SPList list in this.Site.RootWeb.Lists)
         {
-            if (list.TemplateFeatureId == redirectInfoListLit)
+            if (list.TemplateFeatureId == redirectInfoListFeatureId)
             {
                 redirectInfoList = list;
                 break;
@@ -89,15 +89,10 @@ public class RedirectPage : LayoutsPageBase
                 //アイテムを取得する
                 SPFieldCollection fields = redirectInfoList.Fields;
 
-                object value1 = item[fields.GetFieldByInternalName("Title").Id];
-                object value2 = item[fields.GetFieldByInternalName("NewUrl").Id];
-                object value3 = item[fields.GetFieldByInternalName("PrefixSearch").Id];
-                object value4 = item[fields.GetFieldByInternalName("Comments").Id];
-
-                oldUrlBase = value1 as string;
-                comp1 = value2 as string;
-                prefixSearch = (bool)value3;
-                comp2 = value4 as string;
+                oldUrlBase = item[fields.GetFieldByInternalName("Title").Id] as string;
+                newUrlBase = item[fields.GetFieldByInternalName("NewUrl").Id] as string;
+                prefixSearch = (bool)item[fields.GetFieldByInternalName("PrefixSearch").Id];
+                comments = item[fields.GetFieldByInternalName("Comments").Id] as string;
 
                 RedirectUrl = string.Empty;
 
@@ -105,9 +100,9 @@ public class RedirectPage : LayoutsPageBase
                 {
                     oldUrlBase = string.Empty;
                 }
-                if (comp1 == null)
+                if (newUrlBase == null)
                 {
-                    comp1 = string.Empty;
+                    newUrlBase = string.Empty;
                 }
                 if (RedirectUrl == null)
                 {
@@ -119,7 +114,7 @@ public class RedirectPage : LayoutsPageBase
                 {  
                     if (oldUrlStr.ToLower().CompareTo(oldUrlBase.ToLower()) == 0)
                     {
-                        RedirectUrl = comp1;
+                        RedirectUrl = newUrlBase;
                         //ラベルにタイトルを設定
                         HedderTextTitle.Text = SPUtility.GetLocalizedString("$Resources: HedderTextRedirectTitleTrial",
                                             "TalveVel_BPRS", lCultureID).ToString();
@@ -131,7 +126,7 @@ public class RedirectPage : LayoutsPageBase
                             "TalveVel_BPRS", lCultureID).ToString();
                         NewUrl.Text = HttpUtility.HtmlEncode(RedirectUrl);
                         NewUrl.NavigateUrl = RedirectUrl;
-                        Comment.Text = comp2;
+                        Comment.Text = comments;
 
                         redirectflg = true;
                         break;
@@ -158,7 +153,7 @@ public class RedirectPage : LayoutsPageBase
                         oldUrlStr.Substring(0, oldUrlBase.Length).ToLower().
                         CompareTo(oldUrlBase.ToLower()) == 0)
                     {
-                        RedirectUrl = comp1 + oldUrlStr.Substring(oldUrlBase.Length);
+                        RedirectUrl = newUrlBase + oldUrlStr.Substring(oldUrlBase.Length);
                         //ラベルにタイトルを設定
                         HedderTextTitle.Text = SPUtility.GetLocalizedString("$Resources: HedderTextRedirectTitleTrial",
                                             "TalveVel_BPRS", lCultureID).ToString();
@@ -170,7 +165,7 @@ public class RedirectPage : LayoutsPageBase
                             "TalveVel_BPRS", lCultureID).ToString();
                         NewUrl.Text = HttpUtility.HtmlEncode(RedirectUrl);
                         NewUrl.NavigateUrl = RedirectUrl;
-                        Comment.Text = comp2;
+                        Comment.Text = comments;
 
                         redirectflg = true;
                         break;
