@@ -28,7 +28,6 @@ namespace BlankPageRedirectSolution
             SPFeatureCollection spfcSite = null;
             // サイト
             SPSite spSite = null;
-            SPWeb spWeb = null;
 
             // リスト
             SPList spList = null;
@@ -46,9 +45,9 @@ namespace BlankPageRedirectSolution
             //リストの有無
             bool existFlg = false;
 
-            object rootObject = properties.Feature.Parent as SPSite;
+            spSite = properties.Feature.Parent as SPSite;
 
-            if (rootObject == null)
+            if (spSite == null)
             {
                 PutEventLog("[RedirectPageSettings:FeatureActivated](siteObject is null)", 100);
                 return;
@@ -56,8 +55,7 @@ namespace BlankPageRedirectSolution
 
             try
             {
-                SPSite siteObject = spSite = (SPSite)rootObject;
-                SPWeb rootWeb = spWeb = spSite.RootWeb;
+                SPWeb rootWeb = spSite.RootWeb;
                 lCultureID = rootWeb.Language;
 
                 //サイト
@@ -255,10 +253,10 @@ namespace BlankPageRedirectSolution
             SPFeatureCollection spfcWeb = null;
             SPSite spSite = null;
 
-            object rootObject = oSite as SPSite;
+            spSite = oSite as SPSite;
             string strLog = string.Empty;
 
-            if (rootObject == null)
+            if (spSite == null)
             {
                 PutEventLog("[RedirectPageSettings:Uninstall](siteObject is null)", 101);
                 return;
@@ -266,7 +264,6 @@ namespace BlankPageRedirectSolution
 
             try
             {
-                spSite = (SPSite)rootObject;
                 spfcSite = spSite.Features;
                 spfcWeb = spSite.RootWeb.Features;
 
