@@ -45,6 +45,7 @@ namespace BlankPageRedirectSolution
             //リストの有無
             bool existFlg = false;
 
+            //機能の親サイト（呼び出し元のものなので、ここでは解放しない）
             spSite = properties.Feature.Parent as SPSite;
 
             if (spSite == null)
@@ -190,11 +191,6 @@ namespace BlankPageRedirectSolution
                 throw new Exception("[RedirectPageSettings:FeatureActivated] " + ex.Message);
             }
 
-            finally
-            {
-                //機能の親サイトとそのルートWebは呼び出し元のものなので、ここでは解放しない
-            }
-
             PutEventLog("[RedirectPageSettings:FeatureActivated](" + strLog + ")",
                                 0, EventLogEntryType.Information);
         }
@@ -253,6 +249,7 @@ namespace BlankPageRedirectSolution
             SPFeatureCollection spfcWeb = null;
             SPSite spSite = null;
 
+            //機能の親サイト（呼び出し元のものなので、ここでは解放しない）
             spSite = oSite as SPSite;
             string strLog = string.Empty;
 
@@ -262,82 +259,75 @@ namespace BlankPageRedirectSolution
                 return;
             }
 
-            try
+            spfcSite = spSite.Features;
+            spfcWeb = spSite.RootWeb.Features;
+
+            //機能のGUID(TemplateFeatureId)
+            Guid targetFeatureID = new Guid("7c4c74d1-4f1d-43e4-9f93-d50d12faed87");
+            //Feature GUID:Blank Page Redirect List
+            Guid targetWebFeatureID = new Guid("bb73eb0b-e83d-410a-94c1-c31158ec8b19");
+
+            //サイト
+            strLog = spSite.Url;
+
+            //サイトからリストの削除
+            foreach (SPList tmpList in spSite.RootWeb.Lists)
             {
-                spfcSite = spSite.Features;
-                spfcWeb = spSite.RootWeb.Features;
-
-                //機能のGUID(TemplateFeatureId)
-                Guid targetFeatureID = new Guid("7c4c74d1-4f1d-43e4-9f93-d50d12faed87");
-                //Feature GUID:Blank Page Redirect List
-                Guid targetWebFeatureID = new Guid("bb73eb0b-e83d-410a-94c1-c31158ec8b19");
-
-                //サイト
-                strLog = spSite.Url;
-
-                //サイトからリストの削除
-                foreach (SPList tmpList in spSite.RootWeb.Lists)
+                if (tmpList.TemplateFeatureId == targetFeatureID)
                 {
-                    if (tmpList.TemplateFeatureId == targetFeatureID)
+                    try
                     {
-                        try
-                        {
-                            tmpList.AllowDeletion = true;
-                            tmpList.Update();
+                        tmpList.AllowDeletion = true;
+                        tmpList.Update();
 
-                            tmpList.Delete();
-                            break;
-                        }
-                        catch (Exception ex)
-                        {
-                            PutEventLog("[RedirectPageSettings:Uninstall]SPListDelete(" + strLog + ")" + ex.Message, 101);
-                        }
+                        tmpList.Delete();
+                        break;
+                    }
+                    catch (Exception ex)
+                    {
+                        PutEventLog("[RedirectPageSettings:Uninstall]SPListDelete(" + strLog + ")" + ex.Message, 101);
                     }
                 }
-
-
-                //サイトから機能の削除
-                foreach (SPFeature feature in spfcSite)
-                {
-                    if (feature.DefinitionId == targetFeatureID)
-                    {
-                        try
-                        {
-                            spfcSite.Remove(feature.DefinitionId);
-                            break;
-                        }
-                        catch (Exception ex)
-                        {
-                            PutEventLog("[RedirectPageSettings:Uninstall]SPSiteFeatureRemove(" + strLog + ")" + ex.Message, 101);
-                        }
-                    }
-                }
-
-                //Webから機能の削除
-                foreach (SPFeature feature in spfcWeb)
-                {
-                    if (feature.DefinitionId == targetWebFeatureID)
-                    {
-                        try
-                        {
-                            spfcWeb.Remove(feature.DefinitionId);
-                            break;
-                        }
-                        catch (Exception ex)
-                        {
-                            PutEventLog("[RedirectPageSettings:Uninstall]SPWebFeatureRemove(" + strLog + ")" + ex.Message, 101);
-                        }
-                    }
-
-                }
-
-                PutEventLog("[RedirectPageSettings:Uninstall](" + strLog + ")",
-                                  0, EventLogEntryType.Information);
             }
-            finally
+
+
+            //サイトから機能の削除
+            foreach (SPFeature feature in spfcSite)
             {
-                //機能の親サイトは呼び出し元のものなので、ここでは解放しない
+                if (feature.DefinitionId == targetFeatureID)
+                {
+                    try
+                    {
+                        spfcSite.Remove(feature.DefinitionId);
+                        break;
+                    }
+                    catch (Exception ex)
+                    {
+                        PutEventLog("[RedirectPageSettings:Uninstall]SPSiteFeatureRemove(" + strLog + ")" + ex.Message, 101);
+                    }
+                }
             }
+
+            //Webから機能の削除
+            foreach (SPFeature feature in spfcWeb)
+            {
+                if (feature.DefinitionId == targetWebFeatureID)
+                {
+                    try
+                    {
+                        spfcWeb.Remove(feature.DefinitionId);
+                        break;
+                    }
+                    catch (Exception ex)
+                    {
+                        PutEventLog("[RedirectPageSettings:Uninstall]SPWebFeatureRemove(" + strLog + ")" + ex.Message, 101);
+                    }
+                }
+
+            }
+
+            PutEventLog("[RedirectPageSettings:Uninstall](" + strLog + ")",
+                              0, EventLogEntryType.Information);
         }
 
         /// <summary>
