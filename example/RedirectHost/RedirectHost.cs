@@ -73,16 +73,7 @@ public class RedirectHost : MarshalByRefObject
         webApp = new SPWebApplication(siteUrl);
         site = new SPSite(webApp, siteUrl, 1033);
         new FeatureReceiver1().FeatureActivated(Properties(webApp));
-        // サイトの設定ページからの有効化：サイトへの要求の中で呼ぶ
-        HttpContext.Current = new HttpContext(new HostRequest(new Uri(siteUrl), TextWriter.Null));
-        try
-        {
-            new FeatureReceiver2().FeatureActivated(Properties(site));
-        }
-        finally
-        {
-            HttpContext.Current = null;
-        }
+        new FeatureReceiver2().FeatureActivated(Properties(site));
         SPList list = RedirectList();
         StringBuilder text = new StringBuilder("FileNotFoundPage: " + webApp.FileNotFoundPage + "\nList: " + list.Title + "\nColumns:");
         foreach (SPField field in list.Fields)

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Web;
 using BlankPageRedirectSolution;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
@@ -43,20 +42,11 @@ public class ReceiverTests
     }
 
     /// <summary>
-    /// サイトへの要求の中でサイトコレクションの機能を有効にする
+    /// サイトコレクションの機能を有効にする（要求のないスクリプトからの有効化のように）
     /// </summary>
     static SPList Activate(SPSite site)
     {
-        HttpContext.Current = new HttpContext(new HttpRequest("", site.Url + "/_layouts/ManageFeatures.aspx", ""),
-                                              new HttpResponse(TextWriter.Null));
-        try
-        {
-            new FeatureReceiver2().FeatureActivated(Feature(site));
-        }
-        finally
-        {
-            HttpContext.Current = null;
-        }
+        new FeatureReceiver2().FeatureActivated(Feature(site));
         return site.RootWeb.Lists.Cast<SPList>().Single(l => l.TemplateFeatureId == listFeatureId);
     }
 
@@ -111,8 +101,6 @@ public class ReceiverTests
     {
         SPSite site = NewSite();
         SPList first = Activate(site);
-        // スクリプトからの有効化（要求がない）
-        new FeatureReceiver2().FeatureActivated(Feature(site));
         SPList second = Activate(site);
 
         Assert.Same(first, second);
